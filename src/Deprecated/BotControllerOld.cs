@@ -1,0 +1,8 @@
+using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Mvc;
+
+namespace BririLor.Deprecated {
+    public class BotControllerOld
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace BririLor.Model;
+
+public enum BotStatus
+{
+    Running,
+    Stopped,
+}
