@@ -27,7 +27,7 @@ namespace BririLor {
 
 
             var exeDir = Path.GetDirectoryName(System.Diagnostics.Process.GetCurrentProcess().MainModule.FileName);
-            string certPath = exeDir + @"\x509cert.pfx";
+            string certPath = Path.Combine(exeDir, "x509cert.pfx");
             cert = new X509Certificate2(certPath, CertCrd);
 
             var config = new ConfigurationBuilder().AddJsonFile("appsettings.json", false).Build();

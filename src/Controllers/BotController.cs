@@ -40,8 +40,8 @@ namespace BririLor.Controllers
             SerializableHttpRequest request = await HttpRequestFactory.CreateSerializableRequest(Request);
             string serializedRequest = JsonSerializer.Serialize(request);
 
-            HttpFormContentKey? Key = request.FormData.Keys.Where(req => req.Key == "token").FirstOrDefault();
-            HttpFormContentKey? botPath = request.FormData.Keys.Where(req => req.Key == "botPath").FirstOrDefault();
+            HttpFormContentKey? Key = request.FormData?.Keys.Where(req => req.Key == "token").FirstOrDefault();
+            HttpFormContentKey? botPath = request.FormData?.Keys.Where(req => req.Key == "botPath").FirstOrDefault();
             if (Key == null || botPath == null)
             {
                 return BadRequest("Request is not valid. Please include both \"token\" and \"botPath\" in the request form data.");
@@ -75,7 +75,7 @@ namespace BririLor.Controllers
                 }
             }
 
-            if (!File.Exists(botPath.Value))
+            if (!System.IO.File.Exists(botPath.Value))
             {
                 return StatusCode(404, $"Solution {botPath.Value} not found");
             }
@@ -156,7 +156,7 @@ namespace BririLor.Controllers
                 }
             }
 
-            if (!File.Exists(req.botPath))
+            if (!System.IO.File.Exists(req.botPath))
             {
                 return StatusCode(404, $"Solution {req.botPath} not found");
             }
@@ -205,9 +205,9 @@ namespace BririLor.Controllers
             int port = Convert.ToInt32(request.FormData.Keys.Where(req => req.Key == "port").FirstOrDefault()?.Value);
             string? domain = request.FormData.Keys.Where(req => req.Key == "domain").FirstOrDefault()?.Value;
 
-            int colorDepth = Convert.ToInt32(request.FormData.Keys.Where(req => req.Key == "colorDepth").FirstOrDefault()?.Value);
-            int height = Convert.ToInt32(request.FormData.Keys.Where(req => req.Key == "desktopHeight").FirstOrDefault()?.Value);
-            int width = Convert.ToInt32(request.FormData.Keys.Where(req => req.Key == "desktopWidth").FirstOrDefault()?.Value);
+            int colorDepth = Convert.ToInt32(request.FormData.Keys.Where(req => req.Key == "colorDepth" && req.Value != "").FirstOrDefault()?.Value);
+            int height = Convert.ToInt32(request.FormData.Keys.Where(req => req.Key == "desktopHeight" && req.Value != "").FirstOrDefault()?.Value);
+            int width = Convert.ToInt32(request.FormData.Keys.Where(req => req.Key == "desktopWidth" && req.Value != "").FirstOrDefault()?.Value);
 
             string? token = request.FormData.Keys.Where(req => req.Key == "token").FirstOrDefault()?.Value;
             string botPath = request.FormData.Keys.Where(req => req.Key == "botPath").FirstOrDefault()?.Value;
@@ -224,7 +224,7 @@ namespace BririLor.Controllers
             IPAddress? remoteAddress = Request.HttpContext.Connection.RemoteIpAddress;
 
             Console.WriteLine($"{DateTime.Now.ToString()} Connection from {remoteAddress?.ToString()}{System.Environment.NewLine}");
-            if (!File.Exists(botPath))
+            if (!System.IO.File.Exists(botPath))
             {
                 return StatusCode(404, $"Solution {botPath} not found.");
             }

@@ -81,6 +81,18 @@ namespace Garnora.GatewayAgent.Helpers
         public List<HttpFormContentFile> Files { get; set;}
     }
 
+    public class HttpFormContentKey
+    {
+        public HttpFormContentKey(string Key, string Value)
+        {
+            this.Key = Key;
+            this.Value = Value;
+        }
+
+        public string Key { get; set; }
+        public string Value { get; set; }
+    }
+
     public class HttpFormContentFile
     {
         public HttpFormContentFile(string ContentType, string Filename, string Content)

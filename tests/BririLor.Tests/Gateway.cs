@@ -1,0 +1,59 @@
+using System.Diagnostics;
+using System.Text;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.TestHost;
+using Microsoft.Extensions.Hosting;
+
+// The tests share this machine's pipe names, ports and the gateway's list of runs: they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace BririLor.Tests
+{
+    public static class Gateway
+    {
+        public const string Token = "test-token";
+
+        // The program's own host on a test server, with the callers' token and the Assistant's timeout as settings.
+        public static HttpClient Start(int timeout = 10)
+        {
+            var host = Program.CreateHostBuilder([$"--Token={Token}", $"--Timeout={timeout}"])
+                .ConfigureWebHost(web => web.UseTestServer())
+                .Build();
+            host.Start();
+            return host.GetTestClient();
+        }
+
+        public static string Solution()
+        {
+            string path = Path.GetTempFileName();
+            File.WriteAllText(path, "solution");
+            return path;
+        }
+    }
+
+    // The TAP Assistant stand-in for the current user, started as a process; its runs live two seconds.
+    public sealed class Assistant : IDisposable
+    {
+        public const int DesktopPort = 3390;
+        readonly Process process;
+        readonly StringBuilder output = new StringBuilder();
+
+        public Assistant()
+        {
+            var start = new ProcessStartInfo(Path.Combine(AppContext.BaseDirectory, "TAPAssistant"), [Environment.UserName, DesktopPort.ToString(), "2"]) { RedirectStandardOutput = true };
+            process = new Process { StartInfo = start };
+            process.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
+            process.Start();
+            process.BeginOutputReadLine();
+            SpinWait.SpinUntil(() => Printed("TAP Assistant stand-in"), 10000);
+        }
+
+        // Whether the stand-in or one of its runtimes has printed text.
+        public bool Printed(string text)
+        {
+            lock (output) return output.ToString().Contains(text);
+        }
+
+        public void Dispose() => process.Kill(true);
+    }
+}
