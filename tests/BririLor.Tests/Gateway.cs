@@ -23,6 +23,13 @@ namespace BririLor.Tests
             return host.GetTestClient();
         }
 
+        public static MultipartFormDataContent Form(params (string Key, string Value)[] fields)
+        {
+            var form = new MultipartFormDataContent();
+            foreach (var (key, value) in fields) form.Add(new StringContent(value), key);
+            return form;
+        }
+
         public static string Solution()
         {
             string path = Path.GetTempFileName();
@@ -45,14 +52,14 @@ namespace BririLor.Tests
             process.OutputDataReceived += (_, e) => { lock (output) output.AppendLine(e.Data); };
             process.Start();
             process.BeginOutputReadLine();
-            SpinWait.SpinUntil(() => Printed("TAP Assistant stand-in"), 10000);
+            Printed("TAP Assistant stand-in");
         }
 
-        // Whether the stand-in or one of its runtimes has printed text.
-        public bool Printed(string text)
+        // Whether the stand-in or one of its runtimes prints text within ten seconds.
+        public bool Printed(string text) => SpinWait.SpinUntil(() =>
         {
             lock (output) return output.ToString().Contains(text);
-        }
+        }, 10000);
 
         public void Dispose() => process.Kill(true);
     }
