@@ -23,6 +23,9 @@ namespace BririLor.Tests
             return host.GetTestClient();
         }
 
+        public static Task<HttpResponseMessage> Status(HttpClient client, Guid guid, string accessToken) =>
+            client.SendAsync(new HttpRequestMessage(HttpMethod.Get, $"/status/{guid}") { Headers = { { "accessToken", accessToken } } });
+
         public static MultipartFormDataContent Form(params (string Key, string Value)[] fields)
         {
             var form = new MultipartFormDataContent();

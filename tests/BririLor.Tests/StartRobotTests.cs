@@ -21,8 +21,8 @@ namespace BririLor.Tests
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             var reply = JsonNode.Parse(await response.Content.ReadAsStringAsync())!;
             Assert.Equal((int)TAPPipeMessageType.REMOTE_STARTING, (int)reply["tapResult"]!["messageType"]!);
-            var status = new HttpRequestMessage(HttpMethod.Get, $"/status/{reply["tapGuid"]}") { Headers = { { "accessToken", (string)reply["tapAccessToken"]! } } };
-            var run = JsonNode.Parse(await (await client.SendAsync(status)).Content.ReadAsStringAsync())!;
+            var status = await Gateway.Status(client, Guid.Parse((string)reply["tapGuid"]!), (string)reply["tapAccessToken"]!);
+            var run = JsonNode.Parse(await status.Content.ReadAsStringAsync())!;
             Assert.Equal("Running", (string?)run["status"]);
         }
 

@@ -16,8 +16,7 @@ namespace BririLor.Tests
             return job;
         }
 
-        Task<HttpResponseMessage> Status(Guid guid, string accessToken) =>
-            client.SendAsync(new HttpRequestMessage(HttpMethod.Get, $"/status/{guid}") { Headers = { { "accessToken", accessToken } } });
+        Task<HttpResponseMessage> Status(Guid guid, string accessToken) => Gateway.Status(client, guid, accessToken);
 
         Task<HttpResponseMessage> Update(Guid guid, string authorization, string output) =>
             client.SendAsync(new HttpRequestMessage(HttpMethod.Post, $"/update/{guid}") { Headers = { { "authorization", authorization } }, Content = new StringContent(output) });
